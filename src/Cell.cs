@@ -102,7 +102,8 @@ public GameObject reference;
 	}
 	// При отпускании мыши
 	private void OnMouseUp() {
-		gs.pause = false;
+		// Ends the pause that a drag set, but not the one of an open promotion menu.
+		gs.pause = bs.piecePromotionMenu.activeSelf;
 		drag = false;
 		if (reference == null) {
 			return;

@@ -117,6 +117,9 @@ public static class Play {
 			case "knight": Press(menu.knightButton); break;
 			default: return false;
 		}
+		// One more frame, in which the scripts show what the last one changed (a checkmate text
+		// after a promotion), as the next drawn frame would.
+		Engine.Frame();
 		return true;
 	}
 
