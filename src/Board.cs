@@ -429,11 +429,10 @@ public class Board: MonoBehaviour {
 
 		if (castleLong && castleKing) {
 			for (int i = 3; i > 0; --i) {
-				// Each square is tested as if the king stood on it, so a castle through an
-				// attacked square is refused; on the long side this also includes the b-file
-				// square.
+				// Each square the king crosses is tested as if the king stood on it, so a castle
+				// through an attacked square is refused; the b-file square need only be empty.
 				board[i, dir_y].GetComponent<Cell>().reference = gs.GetCellState(4, dir_y);
-				if (gs.GetCellState(i, dir_y) != null || IsKingAttacked(board[i, dir_y])) {
+				if (gs.GetCellState(i, dir_y) != null || i > 1 && IsKingAttacked(board[i, dir_y])) {
 					castle = false;
 				}
 				// The check leaves no highlight on the square; it becomes a target only through
@@ -517,6 +516,7 @@ public class Board: MonoBehaviour {
 		obj.transform.position = new Vector3(x - offset, y - offset, -1);
 
 		CastleState(obj, ref_x, ref_y);
+		CastleState(obj, x, y);
 		ChangePlayer();
 		ResetCells();
 		CheckForCheckmate();
@@ -562,23 +562,19 @@ public class Board: MonoBehaviour {
 	/// <param name="x">Координата ячейки по х</param>
 	/// <param name="y">Координата ячейки по у</param>
 	private void CastleState(GameObject obj, int x, int y) {
-		// Moving a rook off its corner file ends castling on that side only; any king move ends it
-		// for both.
-		if (obj.name == "w_r") {
-			if (x == 0) {
-				whiteCastle[0] = false;
-			}
-			if (x == 7) {
-				whiteCastle[2] = false;
-			}
+		// A move from or onto a rook's corner (the rook leaving or taken there) ends castling on
+		// that side only; any king move ends it for both.
+		if (x == 0 && y == 0) {
+			whiteCastle[0] = false;
 		}
-		if (obj.name == "b_r") {
-			if (x == 0) {
-				blackCastle[0] = false;
-			}
-			if (x == 7) {
-				blackCastle[2] = false;
-			}
+		if (x == 7 && y == 0) {
+			whiteCastle[2] = false;
+		}
+		if (x == 0 && y == 7) {
+			blackCastle[0] = false;
+		}
+		if (x == 7 && y == 7) {
+			blackCastle[2] = false;
 		}
 		if (obj.name == "w_k") {
 			whiteCastle[1] = false;

@@ -153,6 +153,16 @@ public class GameTests {
 		Moves("d2d4 d7d5 b1c3 b8c6 c1f4 c8f5 d1d2 d8d7 e1c1 e8c8");
 		Assert.Equal(("w_k", "w_r", "."), (At("c1"), At("d1"), At("a1")));
 		Assert.Equal(("b_k", "b_r", "."), (At("c8"), At("d8"), At("a8")));
+
+		// Only b1 is attacked (by the f5 bishop): the king does not cross it.
+		Play.Load();
+		Moves("c2c4 d7d6 d2d4 c8f5 b1a3 e7e6 c1f4 g8f6 d1d2 b8c6");
+		Assert.Equal("c1 d1", Targets("e1"));
+
+		// The a1 rook left the a-file on rank 3, never its corner.
+		Play.Load();
+		Moves("h2h4 b8c6 h1h3 c6b8 h3a3 b8c6 a3b3 c6b8 b1c3 b8c6 d2d4 c6b8 c1f4 b8c6 d1d3 c6b8");
+		Assert.Equal("c1 d1 d2", Targets("e1"));
 	}
 
 	[Fact]
@@ -164,6 +174,11 @@ public class GameTests {
 		Play.Load();
 		Moves("e2e4 e7e5 g1f3 g8f6 f1c4 f8c5 h1g1 b8c6 g1h1 c6b8");
 		Assert.Equal("e2 f1", Targets("e1"));
+
+		// The h1 rook was taken on its corner.
+		Play.Load();
+		Moves("h2h4 g7g5 h4g5 h7h6 g5h6 h8h6 g1f3 h6h1 e2e3 h1h5 f1e2 d7d6");
+		Assert.Equal("f1", Targets("e1"));
 
 		// The h3 bishop attacks f1, which the king may neither step on nor cross.
 		Play.Load();
