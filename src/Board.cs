@@ -646,13 +646,15 @@ public class Board: MonoBehaviour {
 		}
 		Debug.Log(String.Format("attacked: {0}, active: {1}",
 			attackedCellsList2.Count, activeCellsList.Count));
-		// No legal move at all is reported as checkmate, including the case where the king is not
-		// in check.
-		if (attackedCellsList2.Count == 0 && activeCellsList.Count == 0) {
+		// Only no legal move with the king attacked is checkmate. The moves are counted first,
+		// since CheckForCheck adds to the same lists.
+		bool noMove = attackedCellsList2.Count == 0 && activeCellsList.Count == 0;
+		bool check = CheckForCheck();
+		if (noMove && check) {
 			gs.gameOver = true;
 			Debug.Log("Checkmate.");
 		} else {
-			if (CheckForCheck()) {
+			if (check) {
 				Debug.Log("Check.");
 			}
 		}

@@ -12,14 +12,20 @@ using Xunit;
 /// </summary>
 public class GameTests {
 	private readonly StringWriter log = new StringWriter();
-	private readonly Game game;
-	private readonly Board board;
+	private static Game game => GameObject.FindGameObjectWithTag("GameController").GetComponent<Game>();
+	private static Board board => GameObject.FindGameObjectWithTag("GameBoard").GetComponent<Board>();
 
 	public GameTests() {
 		Console.SetOut(log);
+		Load();
+	}
+
+	/// <summary>
+	/// Loads a fresh game with an empty log.
+	/// </summary>
+	private void Load() {
+		log.GetStringBuilder().Clear();
 		Play.Load();
-		game = GameObject.FindGameObjectWithTag("GameController").GetComponent<Game>();
-		board = GameObject.FindGameObjectWithTag("GameBoard").GetComponent<Board>();
 	}
 
 	private static void Run(params string[] commands) {
@@ -94,7 +100,7 @@ public class GameTests {
 		Moves("d2d4 e7e6 b1c3 f8b4");
 		Assert.Equal("", Targets("c3"));
 
-		Play.Load();
+		Load();
 		Moves("e2e4 e7e5 d2d3 f8b4");
 		Assert.Contains("Check.", log.ToString());
 		string[] own = Squares().Where(s => At(s).StartsWith("w_")).ToArray();
@@ -149,18 +155,18 @@ public class GameTests {
 		Moves("e8g8");
 		Assert.Equal(("b_k", "b_r", "."), (At("g8"), At("f8"), At("h8")));
 
-		Play.Load();
+		Load();
 		Moves("d2d4 d7d5 b1c3 b8c6 c1f4 c8f5 d1d2 d8d7 e1c1 e8c8");
 		Assert.Equal(("w_k", "w_r", "."), (At("c1"), At("d1"), At("a1")));
 		Assert.Equal(("b_k", "b_r", "."), (At("c8"), At("d8"), At("a8")));
 
 		// Only b1 is attacked (by the f5 bishop): the king does not cross it.
-		Play.Load();
+		Load();
 		Moves("c2c4 d7d6 d2d4 c8f5 b1a3 e7e6 c1f4 g8f6 d1d2 b8c6");
 		Assert.Equal("c1 d1", Targets("e1"));
 
 		// The a1 rook left the a-file on rank 3, never its corner.
-		Play.Load();
+		Load();
 		Moves("h2h4 b8c6 h1h3 c6b8 h3a3 b8c6 a3b3 c6b8 b1c3 b8c6 d2d4 c6b8 c1f4 b8c6 d1d3 c6b8");
 		Assert.Equal("c1 d1 d2", Targets("e1"));
 	}
@@ -171,22 +177,22 @@ public class GameTests {
 		Moves("e2e4 e7e5 g1f3 g8f6 f1c4 f8c5 e1e2 b8c6 e2e1 c6b8");
 		Assert.Equal("e2 f1", Targets("e1"));
 
-		Play.Load();
+		Load();
 		Moves("e2e4 e7e5 g1f3 g8f6 f1c4 f8c5 h1g1 b8c6 g1h1 c6b8");
 		Assert.Equal("e2 f1", Targets("e1"));
 
 		// The h1 rook was taken on its corner.
-		Play.Load();
+		Load();
 		Moves("h2h4 g7g5 h4g5 h7h6 g5h6 h8h6 g1f3 h6h1 e2e3 h1h5 f1e2 d7d6");
 		Assert.Equal("f1", Targets("e1"));
 
 		// The h3 bishop attacks f1, which the king may neither step on nor cross.
-		Play.Load();
+		Load();
 		Moves("e2e4 d7d6 g2g3 c8h3 g1f3 a7a6 f1c4 a6a5");
 		Assert.Equal("e2", Targets("e1"));
 
 		// Black is in check from the b5 bishop.
-		Play.Load();
+		Load();
 		Moves("e2e4 e7e5 g1f3 g8f6 d2d4 f8e7 c2c3 d7d6 f1b5");
 		Assert.Equal("f8", Targets("e8"));
 	}
@@ -207,7 +213,7 @@ public class GameTests {
 		Assert.Contains("black to move", Play.Show());
 
 		// Taking the queen on c8, the new rook mates, which is judged once it is there.
-		Play.Load();
+		Load();
 		Moves("a2a4 b7b5 a4b5 a7a6 b5a6 c8b7 a6b7 d8c8 b7c8");
 		Assert.DoesNotContain("Checkmate.", log.ToString());
 		Run("rook");
@@ -221,6 +227,13 @@ public class GameTests {
 		Assert.Contains("Checkmate.", log.ToString());
 		Assert.True(game.gameOver);
 		Assert.Contains("Checkmate: black wins.", Play.Show());
+
+		// Stalemate: black has no legal move, but its king is not attacked.
+		Load();
+		Moves("e2e3 a7a5 d1h5 a8a6 h5a5 h7h5 h2h4 a6h6 a5c7 f7f6 c7d7 e8f7 d7b7 d8d3 b7b8 d3h7 b8c8 f7g6 c8e6");
+		Assert.DoesNotContain("Checkmate.", log.ToString());
+		Assert.False(game.gameOver);
+		Assert.DoesNotContain("Checkmate:", Play.Show());
 	}
 
 	[Fact]
