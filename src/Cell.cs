@@ -54,13 +54,13 @@ public GameObject reference;
 	}
 	// Возвращает координаты ячейки
 	private int GetBoardX(float x) {
-		// Adds 0.5 so a drop point rounds to the nearest cell; truncation toward zero makes points
-		// left of or below the board give 0.
-		return (int) (x + offset + 0.5f);
+		// Adds 0.5 so a drop point rounds to the nearest cell; the floor makes points left of or
+		// below the board negative.
+		return Mathf.FloorToInt(x + offset + 0.5f);
 	}
 
 	private int GetBoardY(float y) {
-		return (int) (y + offset + 0.5f);
+		return Mathf.FloorToInt(y + offset + 0.5f);
 	}
 	// При нажатии мышью
 	private void OnMouseDown() {

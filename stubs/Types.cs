@@ -22,6 +22,10 @@ namespace UnityEngine {
 		public static int Abs(int value) {
 			return Math.Abs(value);
 		}
+
+		public static int FloorToInt(float value) {
+			return (int) Math.Floor(value);
+		}
 	}
 
 	public static class Debug {

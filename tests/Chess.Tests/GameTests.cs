@@ -129,6 +129,13 @@ public class GameTests {
 		Assert.Equal("w_kn", At("f3"));
 		Assert.Equal(".", At("g1"));
 		Assert.Contains("black to move", Play.Show());
+
+		// Released one cell below the board.
+		Load();
+		Moves("a2a4 h7h6 a1a3 h6h5");
+		Run("drag a3 a0");
+		Assert.Equal(("w_r", "."), (At("a3"), At("a1")));
+		Assert.Contains("white to move", Play.Show());
 	}
 
 	[Fact]
