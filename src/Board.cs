@@ -215,7 +215,8 @@ public class Board: MonoBehaviour {
 		Line(-1, -1, obj);
 	}
 	private void KingMoves(GameObject obj, int x, int y) {
-		if (!noHighlight) {
+		// Castle works on the side to move, so CheckForCheck's scan of the other king skips it.
+		if (!noHighlight && obj.name[0] == gs.currentPlayer) {
 			Castle();
 		}
 		Point(1, 0, obj);

@@ -235,6 +235,13 @@ public class GameTests {
 		Assert.True(game.gameOver);
 		Assert.Contains("Checkmate: black wins.", Play.Show());
 
+		// The same mate after stepping back and forth, which reorders the piece lists.
+		Load();
+		Moves("f2f3 e7e5 g2g4");
+		Run("left", "right");
+		Moves("d8h4");
+		Assert.True(game.gameOver);
+
 		// Stalemate: black has no legal move, but its king is not attacked.
 		Load();
 		Moves("e2e3 a7a5 d1h5 a8a6 h5a5 h7h5 h2h4 a6h6 a5c7 f7f6 c7d7 e8f7 d7b7 d8d3 b7b8 d3h7 b8c8 f7g6 c8e6");
