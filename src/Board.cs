@@ -32,10 +32,10 @@ public class Board: MonoBehaviour {
 	public GameObject[,] board = new GameObject[8, 8];
 	private List<GameObject> attackedCellsList = new List<GameObject>();
 	/// <summary>
-	/// Capture targets that survive the king-safety filter; CheckForCheckmate treats this list and
-	/// activeCellsList both empty as checkmate.
+	/// Capture targets that survive the king-safety filter; CheckForCheckmate counts this list and
+	/// activeCellsList as the legal moves of the side to move.
 	/// </summary>
-	private List<GameObject> attackedCellsList2 = new List<GameObject>();
+	private List<GameObject> legalAttackedCellsList = new List<GameObject>();
 	private List<GameObject> activeCellsList = new List<GameObject>();
 	/// <summary>
 	/// While true, HighlightCell only collects capture cells into attackedCellsList and leaves the
@@ -305,7 +305,7 @@ public class Board: MonoBehaviour {
 				int y = GetObjectY(attackedCells[i]);
 				ResetCell(attackedCells[i], x, y);
 			} else {
-				attackedCellsList2.Add(attackedCells[i]);
+				legalAttackedCellsList.Add(attackedCells[i]);
 			}
 		}
 
@@ -637,7 +637,7 @@ public class Board: MonoBehaviour {
 			activePieces = gs.blackPlayer;
 		}
 		activeCellsList.Clear();
-		attackedCellsList2.Clear();
+		legalAttackedCellsList.Clear();
 		for (int i = 0; i < activePieces.Length; ++i) {
 			if (activePieces[i] != null) {
 				int x = GetObjectX(activePieces[i]);
@@ -646,10 +646,10 @@ public class Board: MonoBehaviour {
 			}
 		}
 		Debug.Log(String.Format("attacked: {0}, active: {1}",
-			attackedCellsList2.Count, activeCellsList.Count));
+			legalAttackedCellsList.Count, activeCellsList.Count));
 		// Only no legal move with the king attacked is checkmate. The moves are counted first,
 		// since CheckForCheck adds to the same lists.
-		bool noMove = attackedCellsList2.Count == 0 && activeCellsList.Count == 0;
+		bool noMove = legalAttackedCellsList.Count == 0 && activeCellsList.Count == 0;
 		bool check = CheckForCheck();
 		if (noMove && check) {
 			gs.gameOver = true;
