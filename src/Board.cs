@@ -65,7 +65,7 @@ public class Board: MonoBehaviour {
 
 		for (int i = 0; i < 8; i++) {
 			for (int j = 0; j < 8; j++) {
-				board[i, j] = Instantiate(boardCell, new Vector3(i - offset, j - offset, 0), Quaternion.identity) as GameObject;
+				board[i, j] = Instantiate(boardCell, new Vector3(i - offset, j - offset, 0), Quaternion.identity);
 				board[i, j].transform.parent = transform;
 				if ((i + j) % 2 == 0) {
 					board[i, j].GetComponent<SpriteRenderer>().color = darkCellColor;

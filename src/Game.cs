@@ -113,13 +113,10 @@ public class Game: MonoBehaviour {
 				blackCastleHistory.RemoveAt(moveNumber);
 			}
 		}
-		var gf = gameField.Clone() as GameObject[,];
-		gameHistory.Add(gf);
+		gameHistory.Add(gameField.Clone() as GameObject[,]);
 
-		var wc = board.GetComponent<Board>().whiteCastle.Clone() as bool[];
-		whiteCastleHistory.Add(wc);
-		var bc = board.GetComponent<Board>().blackCastle.Clone() as bool[];
-		blackCastleHistory.Add(bc);
+		whiteCastleHistory.Add(board.GetComponent<Board>().whiteCastle.Clone() as bool[]);
+		blackCastleHistory.Add(board.GetComponent<Board>().blackCastle.Clone() as bool[]);
 
 		++moveNumber;
 	}
@@ -159,12 +156,9 @@ public class Game: MonoBehaviour {
 			}
 		}
 
-		var gf = gameHistory[num].Clone() as GameObject[,];
-		gameField = gf;
-		var wc = whiteCastleHistory[num].Clone() as bool[];
-		board.GetComponent<Board>().whiteCastle = wc;
-		var bc = blackCastleHistory[num].Clone() as bool[];
-		board.GetComponent<Board>().blackCastle = bc;
+		gameField = gameHistory[num].Clone() as GameObject[,];
+		board.GetComponent<Board>().whiteCastle = whiteCastleHistory[num].Clone() as bool[];
+		board.GetComponent<Board>().blackCastle = blackCastleHistory[num].Clone() as bool[];
 
 		// Pieces not in the loaded position, such as ones captured later, are hidden again.
 		GameObject[] activePieces = GameObject.FindGameObjectsWithTag("Piece");
