@@ -534,18 +534,18 @@ public class Board: MonoBehaviour {
 			dir_y = 7;
 		}
 		if (x > ref_x) {
-			GameObject s = gs.GetCellState(7, dir_y);
+			GameObject shortRook = gs.GetCellState(7, dir_y);
 			gs.EmptyCell(7, dir_y);
 			// The rook lands next to the king on the inside, e.g. king to file 6 puts the h-rook
 			// on file 5.
-			gs.SetPosition(s, x - 1, dir_y);
-			s.transform.position = new Vector3(x - 1 - offset, dir_y - offset, -1);
+			gs.SetPosition(shortRook, x - 1, dir_y);
+			shortRook.transform.position = new Vector3(x - 1 - offset, dir_y - offset, -1);
 		}
 		if (x < ref_x) {
-			GameObject l = gs.GetCellState(0, dir_y);
+			GameObject longRook = gs.GetCellState(0, dir_y);
 			gs.EmptyCell(0, dir_y);
-			gs.SetPosition(l, x + 1, dir_y);
-			l.transform.position = new Vector3(x + 1 - offset, dir_y - offset, -1);
+			gs.SetPosition(longRook, x + 1, dir_y);
+			longRook.transform.position = new Vector3(x + 1 - offset, dir_y - offset, -1);
 		}
 
 	}

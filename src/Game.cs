@@ -138,14 +138,14 @@ public class Game: MonoBehaviour {
 			whitePlayer[i] = null;
 			blackPlayer[i] = null;
 		}
-		int x = 0, b = 0;
+		int w = 0, b = 0;
 
 		for (int i = 0; i < 8; ++i) {
 			for (int j = 0; j < 8; ++j) {
 				GameObject obj = gameHistory[num][i, j];
 				if (obj != null) {
 					if (obj.name[0] == 'w') {
-						whitePlayer[x++] = obj;
+						whitePlayer[w++] = obj;
 					}
 					if (obj.name[0] == 'b') {
 						blackPlayer[b++] = obj;

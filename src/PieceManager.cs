@@ -90,7 +90,7 @@ public class PieceManager : MonoBehaviour
 
     /// <summary>
     /// type must be "p", "r", "b", "kn", "q" or "k". Knights use "kn" because "k" is the king. Any
-    /// other code leaves temp null, and line 112 then throws.
+    /// other code leaves temp null, and setting its parent then throws.
     /// </summary>
     public GameObject CreatePiece(string type, string c, int x, int y)
     {

@@ -48,10 +48,10 @@ public class PiecePromotion : MonoBehaviour
 
         // The pawn is taken off the board and out of its side's list before the new piece is
         // added. It is deactivated, not destroyed.
-        GameObject temp = gs.GetCellState(x, y);
+        GameObject pawn = gs.GetCellState(x, y);
         gs.EmptyCell(x, y);
-        gs.RemoveFromPlayer(temp);
-        temp.SetActive(false);
+        gs.RemoveFromPlayer(pawn);
+        pawn.SetActive(false);
 
         GameObject piece = pms.CreatePiece(type, c, x, y);
 
